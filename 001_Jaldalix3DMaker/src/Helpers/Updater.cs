@@ -1,0 +1,38 @@
+using System.Diagnostics;
+using System.IO;
+
+namespace Jaldalix._3DMaker.Helpers
+{
+    internal class Updater : IUpdater
+    {
+        private readonly string _updaterExeFile;
+
+        public Updater()
+        {
+            // Resolved against the current directory at construction, which need not be the
+            // executable's folder.
+            _updaterExeFile = Path.Combine(System.Environment.CurrentDirectory, "Updater.exe");
+        }
+
+        public void CheckUpdate()
+        {
+            Check("/A");
+        }
+
+        public void SilentCheckUpdate()
+        {
+            Check("/S");
+        }
+
+        private void Check(string parameter)
+        {
+            // Without the updater file nothing happens and nothing is reported. Process.Start does
+            // not wait for the process.
+            if(File.Exists(_updaterExeFile))
+            {
+                ProcessStartInfo info = new ProcessStartInfo(_updaterExeFile, parameter);
+                Process.Start(info);
+            }
+        }
+    }
+}
