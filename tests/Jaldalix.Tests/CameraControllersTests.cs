@@ -10,11 +10,6 @@ using Xunit;
 
 namespace Jaldalix.Tests
 {
-    /// <summary>
-    /// The number of attached cameras is a process-wide setting, so every test that uses the
-    /// Canon stand-in runs in this one collection.
-    /// </summary>
-    [Collection("Canon camera")]
     public class CameraControllersTests
     {
         internal static CanonCameraController ConnectCanon(int cameras)

@@ -1,7 +1,6 @@
 using System.Security.Permissions;
 using System.Windows;
 using System.Windows.Controls;
-using OxSkeleton.Logging;
 using Ookii.Dialogs.Wpf;
 using DialogResult = System.Windows.Forms.DialogResult;
 using MessageBox = System.Windows.MessageBox;

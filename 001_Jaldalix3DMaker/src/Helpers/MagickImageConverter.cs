@@ -27,6 +27,25 @@ namespace Jaldalix._3DMaker.Helpers
         }
 
 
+        /// <summary>
+        /// The reverse of ConvertBitmapSourceToMagickImage, again through PNG. The image is loaded
+        /// fully and frozen, so the stream can be closed and the result used on any thread.
+        /// </summary>
+        public static BitmapSource ToBitmapSource(this IMagickImage<byte> image)
+        {
+            using (var memoryStream = new MemoryStream(image.ToByteArray(MagickFormat.Png)))
+            {
+                var bitmap = new BitmapImage();
+                bitmap.BeginInit();
+                bitmap.CacheOption = BitmapCacheOption.OnLoad;
+                bitmap.StreamSource = memoryStream;
+                bitmap.EndInit();
+                bitmap.Freeze();
+                return bitmap;
+            }
+        }
+
+
         public static MagickImage ConvertImageSourceToMagickImage(ImageSource imageSource)
         {
             // Anything that is not a BitmapSource makes this cast throw.

@@ -361,6 +361,113 @@ namespace Jaldalix._3DMaker.ViewModels
             // command parameter.
             get { return _turnTableSetSpeedCommand ?? (_turnTableSetSpeedCommand = new DelegateCommand<double>(speed => _controller.SetTurnTableSpeed(speed))); }
         }
+
+        // Like TurnTableSetSpeedCommand, these have no CanExecute: the view enables each one
+        // through the Can* flag named beside it, which raises its own change notification.
+
+        /// <summary>
+        /// Enabled by CanConnect.
+        /// </summary>
+        public DelegateCommand ConnectCommand
+        {
+            get { return _connectCommand ?? (_connectCommand = new DelegateCommand(() => _controller.Connect())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanRefresh.
+        /// </summary>
+        public DelegateCommand RefreshDevicesCommand
+        {
+            get { return _refreshDevicesCommand ?? (_refreshDevicesCommand = new DelegateCommand(() => _controller.Connect())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanChangeTurnTableSpeed.
+        /// </summary>
+        public DelegateCommand ResetDeviceSettingToDefaultCommand
+        {
+            get { return _resetDeviceSettingToDefaultCommand ?? (_resetDeviceSettingToDefaultCommand = new DelegateCommand(() => _controller.ResetDeviceSettingsToDefault())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanTurnTableManualMoving.
+        /// </summary>
+        public DelegateCommand TurnTableMoveForwardCommand
+        {
+            get { return _turnTableMoveForward ?? (_turnTableMoveForward = new DelegateCommand(() => _controller.TurnTableMoveForward())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanTurnTableManualMoving.
+        /// </summary>
+        public DelegateCommand TurnTableMoveRewindCommand
+        {
+            get { return _turnTableMoveRewind ?? (_turnTableMoveRewind = new DelegateCommand(() => _controller.TurnTableMoveRewind())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanTurnTableManualMoving.
+        /// </summary>
+        public DelegateCommand TurnTableMoveToNextFrameCommand
+        {
+            get { return _turnTableMoveToNextFrameCommand ?? (_turnTableMoveToNextFrameCommand = new DelegateCommand(() => _controller.TurnTableMoveToNextFrame())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanTurnTableManualMoving.
+        /// </summary>
+        public DelegateCommand TurnTableMoveToPrevFrameCommand
+        {
+            get { return _turnTableMoveToPrevFrameCommand ?? (_turnTableMoveToPrevFrameCommand = new DelegateCommand(() => _controller.TurnTableMoveToPrevFrame())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanProgramStart.
+        /// </summary>
+        public DelegateCommand ProgramStartCommand
+        {
+            get { return _programStartCommand ?? (_programStartCommand = new DelegateCommand(() => _controller.StartProgram())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanProgramStop.
+        /// </summary>
+        public DelegateCommand ProgramStopCommand
+        {
+            get { return _programStopCommand ?? (_programStopCommand = new DelegateCommand(() => _controller.StopProgram())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanCraneManualMoving.
+        /// </summary>
+        public DelegateCommand CraneMoveUpCommand
+        {
+            get { return _craneMoveUpCommand ?? (_craneMoveUpCommand = new DelegateCommand(() => _controller.CraneMoveUp())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanCraneManualMoving.
+        /// </summary>
+        public DelegateCommand CraneMoveDownCommand
+        {
+            get { return _craneMoveDownCommand ?? (_craneMoveDownCommand = new DelegateCommand(() => _controller.CraneMoveDown())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanCraneManualMoving.
+        /// </summary>
+        public DelegateCommand CraneMoveToNextFrameCommand
+        {
+            get { return _craneMoveToNextFrameCommand ?? (_craneMoveToNextFrameCommand = new DelegateCommand(() => _controller.CraneMoveToNextFrame())); }
+        }
+
+        /// <summary>
+        /// Enabled by CanCraneManualMoving.
+        /// </summary>
+        public DelegateCommand CraneMoveToPrevFrameCommand
+        {
+            get { return _craneMoveToPrevFrameCommand ?? (_craneMoveToPrevFrameCommand = new DelegateCommand(() => _controller.CraneMoveToPrevFrame())); }
+        }
         #endregion
 
         private void UpdateSettings()
@@ -428,12 +535,12 @@ namespace Jaldalix._3DMaker.ViewModels
             switch (_controller.ConnectionStatus)
             {
                 case PhotoReelDevicesController.ConnectionStates.HasCrane:
-                    NumberOfVerticalFrames = 1;
+                    NumberOfHorizontalFrames = 1;
                     SetCommonStatusMessage(message);
                     break;
 
                 case PhotoReelDevicesController.ConnectionStates.HasTurnTable:
-                    NumberOfHorizontalFrames = 1;
+                    NumberOfVerticalFrames = 1;
                     SetCommonStatusMessage(message);
                     break;
 

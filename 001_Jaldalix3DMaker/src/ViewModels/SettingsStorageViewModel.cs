@@ -85,8 +85,8 @@ namespace Jaldalix._3DMaker.ViewModels
 
             // Restores the profile used last, falling back to the first one if it no longer
             // exists.
-            SelectedSettingsName = SettingsNames.Contains(Settings.Default.LastSettingsName)
-                                       ? Settings.Default.LastSettingsName
+            SelectedSettingsName = SettingsNames.Contains(Properties.Settings.Default.LastSettingsName)
+                                       ? Properties.Settings.Default.LastSettingsName
                                        : SettingsNames[0];
 
             // On closing, the selection is remembered and the current values are saved into that
@@ -99,8 +99,8 @@ namespace Jaldalix._3DMaker.ViewModels
         {
             get
             {
-                // Adding is enabled only while the new name passes FileNameValidationRule, that
-                // is, while Error is null or empty.
+                // Adding is enabled only while the new name passes
+                // DigitsAndLettersOnlyValidationRule, that is, while Error is null or empty.
                 return _addNewSettingsCommand = _addNewSettingsCommand 
                     ?? new AutoCanExecuteCommandWrapper(new DelegateCommand(
                        ()=> AddNewSettings(),
@@ -148,9 +148,9 @@ namespace Jaldalix._3DMaker.ViewModels
 
         private void SaveSettingsBeforeClosing()
         {
-            Settings.Default.LastSettingsName = SelectedSettingsName;
+            Properties.Settings.Default.LastSettingsName = SelectedSettingsName;
             _settingsStorage.SaveSettings(SelectedSettingsName);
-            Settings.Default.Save();
+            Properties.Settings.Default.Save();
         }
 
         private void AddNewSettings()
@@ -178,7 +178,7 @@ namespace Jaldalix._3DMaker.ViewModels
             // Only NewSettingsName is validated. Any other property name throws, so no other
             // property may be bound with validation.
             if (propertyName == "NewSettingsName")
-                return ValidateToMessage(NewSettingsName, new FileNameValidationRule());
+                return ValidateToMessage(NewSettingsName, new DigitsAndLettersOnlyValidationRule());
             else
                 throw new ApplicationException("Can't validate incorrect property name");
         }

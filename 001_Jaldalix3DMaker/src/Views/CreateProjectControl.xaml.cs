@@ -20,7 +20,7 @@ namespace Jaldalix._3DMaker.Views
             {
                 RootFolder = Environment.SpecialFolder.Personal,
                 ShowNewFolderButton = true,
-                Description = Resources.SelectWorkingFolder
+                Description = Properties.Resources.SelectWorkingFolder
             };
             var result = folderDialog.ShowDialog();
 

@@ -1,5 +1,4 @@
 using System.Windows;
-using Jaldalix._3DMaker.Helpers.ExtensionMethods;
 using Jaldalix._3DMaker.ViewModels;
 using SimpleMvvmToolkit;
 using System.Windows.Controls;

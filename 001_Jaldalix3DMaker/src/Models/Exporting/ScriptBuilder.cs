@@ -97,8 +97,8 @@ namespace Jaldalix._3DMaker.Models.Exporting
             // index.html.
             CopyTemplateFiles();
             FixIndexHtmlFile();
-            UpdateEmbedCode();
             ScriptIsBuilt = true;
+            UpdateEmbedCode();
         }
 
         private void UpdateEmbedCode()

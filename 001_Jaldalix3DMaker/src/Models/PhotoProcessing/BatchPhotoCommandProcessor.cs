@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using Jaldalix._3DMaker.Models.PhotoProcessing.Commands;
 using Jaldalix.OxHelpers;

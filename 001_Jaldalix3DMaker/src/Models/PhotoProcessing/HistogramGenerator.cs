@@ -5,6 +5,7 @@ using System.Linq;
 using System.Windows.Media;
 using System.Windows.Media.Imaging;
 using ImageMagick;
+using ImageMagick.Drawing;
 using Jaldalix._3DMaker.Helpers;
 
 namespace Jaldalix._3DMaker.Models.PhotoProcessing
@@ -59,9 +60,6 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
 
                         images.Add(drawableImage.ToBitmapSource());
                         output.Add(drawableImage);
-
-                        foreach (var line in lines)
-                            line.Dispose();
                     }
                     // The merged image of all drawn layers becomes the last entry in images.
                     images.Add(output.Merge().ToBitmapSource());
@@ -126,24 +124,24 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
             switch (channel)
             {
                 case Channels.Red:
-                    return new MagickColor(ushort.MaxValue, 0, 0);
+                    return new MagickColor(byte.MaxValue, 0, 0);
                 case Channels.Green:
-                    return new MagickColor(0, ushort.MaxValue, 0);
+                    return new MagickColor(0, byte.MaxValue, 0);
                 case Channels.Blue:
-                    return new MagickColor(0, 0, ushort.MaxValue);
+                    return new MagickColor(0, 0, byte.MaxValue);
                 default:
                     return new MagickColor(0, 0, 0);
             }
         }
 
-        private int[] ConvertToArray(Dictionary<MagickColor, int> magickColorDictionary)
+        private int[] ConvertToArray(IReadOnlyDictionary<IMagickColor<byte>, uint> magickColorDictionary)
         {
             int[] histogramArray = new int[256];
             foreach (var pair in magickColorDictionary)
             {
                 // Each separated image is grey, so R carries the channel level 0-255 as a byte and
                 // serves as the bin index.
-                histogramArray[pair.Key.ToColor().R] = pair.Value;
+                histogramArray[pair.Key.R] = (int)pair.Value;
             }
             return histogramArray;
         }
@@ -183,8 +181,8 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
         private MagickImage DrawHistogram(DrawableLine[] lines, MagickColor color, int width, int height)
         {
             // A transparent background lets the layers show through one another when merged.
-            MagickImage magicImage = new MagickImage(MagickColor.Transparent, width, height);
-            magicImage.FillColor = color;
+            MagickImage magicImage = new MagickImage(MagickColors.Transparent, (uint)width, (uint)height);
+            magicImage.Settings.FillColor = color;
             if (lines != null)
                 magicImage.Draw(lines);
             return magicImage;

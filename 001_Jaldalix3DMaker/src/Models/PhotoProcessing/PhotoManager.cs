@@ -4,7 +4,7 @@ using Jaldalix._3DMaker.Models.PhotoProcessing.Commands;
 using BitmapSource = System.Windows.Media.Imaging.BitmapSource;
 using Jaldalix._3DMaker.Components;
 using Jaldalix._3DMaker.Helpers;
-using IProgress = Jaldalix.OxHelpers.IProgress<int>;
+using IProgress = System.IProgress<int>;
 using Rect = System.Windows.Rect;
 
 namespace Jaldalix._3DMaker.Models.PhotoProcessing

@@ -1,5 +1,4 @@
 using System;
-using OxSkeleton.Logging;
 using Jaldalix._3DMaker.Services;
 
 

@@ -1,0 +1,8 @@
+namespace Jaldalix._3DMaker.Helpers
+{
+    public interface IUpdater
+    {
+        void CheckUpdate();
+        void SilentCheckUpdate();
+    }
+}

@@ -1,0 +1,10 @@
+namespace Jaldalix._3DMaker.Models.CameraControllers
+{
+    public enum CameraType
+    {
+        None,
+        CanonEOS,
+        NikonSLR,
+        ShutterCable
+    }
+}
