@@ -1,6 +1,8 @@
 using System;
 using System.ComponentModel;
+using System.IO;
 using System.Windows;
+using System.Windows.Data;
 using Jaldalix._3DMaker.ViewModels;
 using SimpleMvvmToolkit;
 
@@ -62,6 +64,38 @@ namespace Jaldalix._3DMaker.Views
         private void ShowProjectManager()
         {
             new ProjectManagerView { Owner = this }.ShowDialog();
+        }
+
+        /// <summary>
+        /// FinishCalibration is a method, not a command, so the Finish button calls it here.
+        /// </summary>
+        private void FinishCalibrationClick(object sender, RoutedEventArgs e)
+        {
+            ((CalibrationWizardViewModel) ((FrameworkElement) sender).DataContext).FinishCalibration();
+        }
+
+        /// <summary>
+        /// WebBrowser.Source is not bindable, so the preview follows the bound PreviewUrl text.
+        /// </summary>
+        private void PreviewUrlUpdated(object sender, DataTransferEventArgs e)
+        {
+            RefreshPreview();
+        }
+
+        private void PreviewExpanded(object sender, RoutedEventArgs e)
+        {
+            RefreshPreview();
+        }
+
+        /// <summary>
+        /// The page is loaded only once the script has written it, so a missing file is skipped.
+        /// </summary>
+        private void RefreshPreview()
+        {
+            var previewUrl = previewUrlText.Text;
+            if (string.IsNullOrEmpty(previewUrl) || !File.Exists(previewUrl))
+                return;
+            previewBrowser.Navigate(new Uri(previewUrl));
         }
     }
 }
