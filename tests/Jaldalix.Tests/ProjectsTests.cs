@@ -106,7 +106,7 @@ namespace Jaldalix.Tests
             Assert.Contains(defaults.Settings.PhotoCaptureSettings.NumberOfHorizontalFrames, capture.NumberOfHorizontalFramesValues);
             Assert.Contains(defaults.Settings.PhotoCaptureSettings.NumberOfVerticalFrames, capture.NumberOfVerticalFramesValues);
             Assert.InRange(defaults.Settings.PhotoProcessorSettings.QualityLevel, 1, 100);
-            Assert.Contains("{ imageExtension: '',  }", File.ReadAllText(scriptBuilder.IndexHtmlFile));
+            Assert.Contains("{ imageExtension: '', maxZoom: 1,  }", File.ReadAllText(scriptBuilder.IndexHtmlFile));
         }
 
         [Fact]

@@ -1,7 +1,8 @@
 /* rotate.js - a small 360-degree viewer for the frames exported by Jaldalix 3D Maker.
    Plain ES5, no libraries. Usage: new Rotator(element, { imageExtension: '.jpg', horizontalFrames: 36 });
    Frames are img/001.jpg, img/002.jpg, ...; frame (row r, column c) is number r * horizontalFrames + c + 1.
-   Zoom (mouse wheel, double click or the corner button) shows the same frame from img_zoom/; drag to pan. */
+   Zoom (mouse wheel, double click or the corner button) shows the same frame from img_zoom/; drag to pan.
+   Both templates use this script; the simple one sets maxZoom: 1, which turns zoom off. */
 (function (window, document) {
   'use strict';
 
