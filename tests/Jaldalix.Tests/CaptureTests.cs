@@ -117,6 +117,26 @@ namespace Jaldalix.Tests
         }
 
         [Fact]
+        public void WithoutACraneTheProgramCountsOneRowAndEndsAtAHundredPercent()
+        {
+            var locator = new ViewModelLocator();
+            var main = locator.MainViewModel;
+            var capture = ConnectDevices(locator, "turntable");
+            capture.PauseBeforeSnapshot = 0;
+            capture.PauseAfterSnapshot = 0;
+            capture.TurnTableSetSpeedCommand.Execute(360.0);
+            capture.NumberOfHorizontalFrames = 4;
+            capture.NumberOfVerticalFrames = 2;
+
+            capture.ProgramStartCommand.Execute(null);
+            Wait.Until(() => main.CommonStatusMessage == Resources.ProgramIsDoneMessage, "the end of the program");
+
+            Assert.Equal(4u, main.CurrentFrame);
+            Assert.Equal(4u, main.TotalFrames);
+            Assert.Equal(100, main.ProgressPercent);
+        }
+
+        [Fact]
         public void ShutterCableCameraOffersNoAutoSave()
         {
             var camera = new ViewModelLocator().CameraManagerViewModel;

@@ -1,10 +1,15 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using Jaldalix._3DMaker.Dialogs;
 using Jaldalix._3DMaker.Helpers;
+using Jaldalix._3DMaker.Ioc;
 using Jaldalix._3DMaker.Locators;
 using Jaldalix._3DMaker.Models.Exporting;
 using Jaldalix._3DMaker.Models.Projects;
 using Jaldalix._3DMaker.Models.Settings;
+using Jaldalix._3DMaker.ViewModels;
+using Ninject;
 using Xunit;
 
 namespace Jaldalix.Tests
@@ -55,6 +60,35 @@ namespace Jaldalix.Tests
             Assert.StartsWith("Teapot - ", main.ProgramTitle);
             Assert.Equal(1, closeNotices);
             Assert.True(File.Exists(Path.Combine(projectManagerViewModel.WorkingDirectory, "Teapot.3dm")));
+        }
+
+        /// <summary>
+        /// The program's own bindings, with the message boxes, which need WPF, replaced by a list.
+        /// </summary>
+        [Fact]
+        public void CreateWithNoNameReportsTheErrorAndCreatesNothing()
+        {
+            var kernel = new StandardKernel(new ViewModelConfigurationModule(), new ProjectManagerConfigurationModule());
+            var errors = new ErrorList();
+            kernel.Rebind<IUserNotificationsProvider>().ToConstant(errors);
+            var projectManagerViewModel = kernel.Get<ProjectManagerViewModel>();
+            var workingDirectory = TempDirectory.Create();
+            projectManagerViewModel.WorkingDirectory = workingDirectory;
+
+            projectManagerViewModel.CreateProjectCommand.Execute(null);
+
+            Assert.Single(errors);
+            Assert.False(kernel.Get<IProjectProvider>().IsProjectReady);
+            Assert.Empty(Directory.GetFileSystemEntries(workingDirectory));
+        }
+
+        private class ErrorList : List<string>, IUserNotificationsProvider
+        {
+            public void NotifyError(string errorMessage) { Add(errorMessage); }
+            public bool AskUser(string questionMessage) { throw new NotSupportedException(); }
+            public bool? AskUserWithCancel(string questionMessage) { throw new NotSupportedException(); }
+            public void Notify(string message) { throw new NotSupportedException(); }
+            public void ExtendedNotify(string message, string content) { throw new NotSupportedException(); }
         }
 
         [Fact]

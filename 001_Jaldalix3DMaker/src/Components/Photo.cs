@@ -18,12 +18,21 @@ namespace Jaldalix._3DMaker.Components
 
         private BitmapSource _image;
         private BitmapSource _thumbnailImage;
+        private int _number;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public string File { get; private set; }
 
-        public int Number { get; set; }
+        public int Number
+        {
+            get { return _number; }
+            set
+            {
+                _number = value;
+                OnPropertyChanged("Number");
+            }
+        }
 
         public BitmapSource Image
         {

@@ -82,18 +82,26 @@ namespace Jaldalix._3DMaker.ViewModels
         }
 
         /// <summary>
-        /// An existing project of the same name is deleted only when the user agrees; otherwise
-        /// nothing is created.
+        /// An existing project of the same name is deleted only when the user agrees; otherwise,
+        /// or when the name or working folder is refused, nothing is created.
         /// </summary>
         private void CreateProject()
         {
-            if (_projectManager.ProjectExists(NewProjectName))
+            try
             {
-                if (!_userNotificationsProvider.AskUser(string.Format(Resources.ProjectExistsMessage, NewProjectName)))
-                    return;
-                _projectManager.DeleteProject(NewProjectName);
+                if (_projectManager.ProjectExists(NewProjectName))
+                {
+                    if (!_userNotificationsProvider.AskUser(string.Format(Resources.ProjectExistsMessage, NewProjectName)))
+                        return;
+                    _projectManager.DeleteProject(NewProjectName);
+                }
+                _projectManager.CreateProject(NewProjectName, _projectManager.GetRandomId());
             }
-            _projectManager.CreateProject(NewProjectName, _projectManager.GetRandomId());
+            catch (Exception ex)
+            {
+                Log.Write(ex.ToString());
+                _userNotificationsProvider.NotifyError(ex.Message);
+            }
         }
 
         /// <summary>
@@ -106,7 +114,15 @@ namespace Jaldalix._3DMaker.ViewModels
             if (projectFile == null)
                 return;
             WorkingDirectory = Path.GetDirectoryName(projectFile);
-            _projectManager.LoadProject(projectFile);
+            try
+            {
+                _projectManager.LoadProject(projectFile);
+            }
+            catch (Exception ex)
+            {
+                Log.Write(ex.ToString());
+                _userNotificationsProvider.NotifyError(Resources.LoadingProjectErrorMessage);
+            }
         }
 
         /// <summary>

@@ -45,6 +45,7 @@ namespace Jaldalix.PhotoReelDevicesControl.Models
         private volatile bool _programIsRunning;
         private volatile bool _programIsPaused;
         private volatile uint _currentFrame;
+        private volatile uint _runTotalFrames;
 
         #endregion
 
@@ -76,12 +77,15 @@ namespace Jaldalix.PhotoReelDevicesControl.Models
         public double TurnTableDefaultSpeed { get { var t = _turnTable; return t != null ? t.DefaultSpeed : 0; } }
 
         /// <summary>
-        /// Kept as set; a run uses the values from its start.
+        /// Kept as set; a run uses the values from its start. TotalFrames counts only the frames
+        /// of the attached devices, and during a run that run's own total.
         /// </summary>
         public uint NumberOfHorizontalFrames { get; set; }
         public uint NumberOfVerticalFrames { get; set; }
         public uint CurrentFrame { get { return _currentFrame; } }
-        public uint TotalFrames { get { return NumberOfHorizontalFrames * NumberOfVerticalFrames; } }
+        public uint TotalFrames { get { return _programIsRunning ? _runTotalFrames : Rows * Columns; } }
+        private uint Rows { get { return _crane != null ? NumberOfVerticalFrames : 1; } }
+        private uint Columns { get { return _turnTable != null ? NumberOfHorizontalFrames : 1; } }
         public int PauseBeforeSnapshot { get; set; }
         public int PauseAfterSnapshot { get; set; }
         public bool ProgramIsPaused { get { return _programIsPaused; } }
@@ -313,9 +317,10 @@ namespace Jaldalix.PhotoReelDevicesControl.Models
         {
             var turnTable = _turnTable;
             var crane = _crane;
-            var rows = crane != null ? NumberOfVerticalFrames : 1;
-            var columns = turnTable != null ? NumberOfHorizontalFrames : 1;
+            var rows = Rows;
+            var columns = Columns;
             _currentFrame = 0;
+            _runTotalFrames = rows * columns;
             _programIsRunning = true;
             UnpauseProgram();
             Log.Write("Program started: " + columns + " x " + rows + " frames", this);
