@@ -30,6 +30,22 @@ namespace Jaldalix.Tests
             return capture;
         }
 
+        /// <summary>
+        /// Asks for 4 horizontal and 2 vertical frames, with no pauses and the fastest turn, and
+        /// waits for the end of the program.
+        /// </summary>
+        private static void RunFourByTwoFrames(MainViewModel main, PhotoCaptureViewModel capture)
+        {
+            capture.PauseBeforeSnapshot = 0;
+            capture.PauseAfterSnapshot = 0;
+            capture.TurnTableSetSpeedCommand.Execute(360.0);
+            capture.NumberOfHorizontalFrames = 4;
+            capture.NumberOfVerticalFrames = 2;
+
+            capture.ProgramStartCommand.Execute(null);
+            Wait.Until(() => main.CommonStatusMessage == Resources.ProgramIsDoneMessage, "the end of the program");
+        }
+
         [Theory]
         [InlineData("turntable,crane", true, true)]
         [InlineData("turntable", true, false)]
@@ -70,14 +86,8 @@ namespace Jaldalix.Tests
                 camera.SelectedCameraType = CameraType.CanonEOS;
                 camera.PhotosAutoSaveEnabled = true;
                 Wait.Until(() => camera.IsConnected, "the Canon camera");
-                capture.PauseBeforeSnapshot = 0;
-                capture.PauseAfterSnapshot = 0;
-                capture.TurnTableSetSpeedCommand.Execute(360.0);
-                capture.NumberOfHorizontalFrames = 4;
-                capture.NumberOfVerticalFrames = 2;
 
-                capture.ProgramStartCommand.Execute(null);
-                Wait.Until(() => main.CommonStatusMessage == Resources.ProgramIsDoneMessage, "the end of the program");
+                RunFourByTwoFrames(main, capture);
 
                 Assert.Equal(8, photoFiles.Count);
                 foreach (var file in photoFiles)
@@ -122,14 +132,8 @@ namespace Jaldalix.Tests
             var locator = new ViewModelLocator();
             var main = locator.MainViewModel;
             var capture = ConnectDevices(locator, "turntable");
-            capture.PauseBeforeSnapshot = 0;
-            capture.PauseAfterSnapshot = 0;
-            capture.TurnTableSetSpeedCommand.Execute(360.0);
-            capture.NumberOfHorizontalFrames = 4;
-            capture.NumberOfVerticalFrames = 2;
 
-            capture.ProgramStartCommand.Execute(null);
-            Wait.Until(() => main.CommonStatusMessage == Resources.ProgramIsDoneMessage, "the end of the program");
+            RunFourByTwoFrames(main, capture);
 
             Assert.Equal(4u, main.CurrentFrame);
             Assert.Equal(4u, main.TotalFrames);
