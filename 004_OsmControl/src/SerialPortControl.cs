@@ -349,9 +349,13 @@ namespace OsmControl
         //Sending methods
         public void SendCommand(List<string> codeList)
         {
-            
-            // Each call starts a new thread and overwrites _cycle, so AbortSend only reaches the
-            // most recent send.
+            // A send that is still running is aborted first, so only one thread at a time uses the
+            // port, the wait handle and the timer, and AbortSend reaches it.
+            if (_cycle != null && _cycle.IsAlive && _cycle != Thread.CurrentThread)
+            {
+                AbortSend();
+                _cycle.Join();
+            }
             _cycle = new Thread(SendListOfStringToCom);
             _cycle.Start(codeList);
         }
@@ -367,7 +371,7 @@ namespace OsmControl
             s.AddRange(f);
             for (int i = 0; i < s.Count; i++)
             {
-                s[i] = s[i] + ">";
+                s[i] = s[i] + Separator;
             }
             SendCommand(s);
         }
@@ -381,12 +385,14 @@ namespace OsmControl
 
         /// <summary>
         /// Thread.Abort throws into the target thread. Abort also raises ThreadAbortException when
-        /// the target is the calling thread, which is how the sender thread ends itself.
+        /// the target is the calling thread, which is how the sender thread ends itself on a write
+        /// error.
         /// </summary>
         public void AbortSend()
         {
             try
             {
+                _timeoutTimer.Enabled = false;
                 _cycle.Abort();
                 LogMessage = "Прерывание передачи...";
             }
@@ -429,8 +435,9 @@ namespace OsmControl
 
         private void SendCharToCom(char ch, bool timeout)
         {
-            SendCharToCom(ch);
+            // Started before the write, so a reply that comes at once still stops it.
             if (timeout) _timeoutTimer.Enabled = true;
+            SendCharToCom(ch);
         }
 
         /// <summary>
@@ -445,24 +452,14 @@ namespace OsmControl
                 AbortSend();
             }
             int i = 0;
+            // Empty command strings have nothing to send and are left out.
+            codeList = ((List<string>)codeList).FindAll(code => !string.IsNullOrEmpty(code));
             var k = (codeList as List<string>).Count;
             ErrorClear();
             TerminalMessage = "\n  -----------\n";
             _comDataReceived.Reset();
             foreach (var code in (List<string>)codeList)
             {
-                // An error is checked only between commands. The reset command is sent by a
-                // recursive call on the same thread, and that call ends the thread with
-                // _cycle.Abort, so CommandFailed and break are not reached after it.
-                if (Error)
-                {
-                    var a = new List<string> {ResetCommand};
-                    SendListOfStringToCom(a);
-                    if (CommandFailed != null) CommandFailed(this, new EventArgs());
-                    break;
-                }
-                
-                // An empty command string makes k1[0] throw.
                 var k1 = code.ToCharArray();
                 SendCharToCom(k1[0], AbortByTimeout);
                 for (int j = 1; j < k1.Length; j++)
@@ -473,13 +470,20 @@ namespace OsmControl
                 }
                 _comDataReceived.WaitOne();
                 _comDataReceived.Reset();
+                // An error is checked after each command, the last one too. The reset command is
+                // sent by a recursive call on the same thread; an error on the reset command itself
+                // sends no further reset.
+                if (Error && code != ResetCommand)
+                {
+                    var a = new List<string> {ResetCommand};
+                    SendListOfStringToCom(a);
+                    if (CommandFailed != null) CommandFailed(this, new EventArgs());
+                    break;
+                }
                 i++;
                 // Integer percentage; for example, 2 of 3 commands gives 66.
                 SentPercentage = i * 100 / k;
             }
-            // Aborting its own thread raises ThreadAbortException here, which ends the sender
-            // thread.
-            _cycle.Abort();
         }
 
         /// <summary>
@@ -497,8 +501,9 @@ namespace OsmControl
         }
         
         /// <summary>
-        /// Any chunk containing 'e' counts as an error, including "end". The checks are ordered, so
-        /// "e6" takes priority over the others, and a chunk split across two reads may not match.
+        /// Any chunk containing 'e' counts as an error, except "end", the controller's completion
+        /// message. The checks are ordered, so "e6" takes priority over the others, and a chunk
+        /// split across two reads may not match.
         /// </summary>
         private bool ErrorChecking(string readExisting)
         {
@@ -506,7 +511,7 @@ namespace OsmControl
             {
 				if (readExisting.Contains("e6")) {LogMessage = "Ошибка интерпретации команды.";}
                 else
-				if (readExisting.Contains("end")) { LogMessage = "Программа контроллера успешно завершена.";}
+				if (readExisting.Contains("end")) { LogMessage = "Программа контроллера успешно завершена."; return false;}
                 else
 				if (readExisting.Contains("e3")) {LogMessage = "Ошибка кода исполнительной программы, проверьте корректность командного файла.";}
                 else
