@@ -20,6 +20,7 @@ namespace Jaldalix.CameraControllers
         private readonly Timer _timer;
         private bool _sdkIsInitialized;
         private bool _isSecondLoadingAttempt;
+        private readonly object _loadingLock = new object();
 
         #endregion
 
@@ -205,6 +206,12 @@ namespace Jaldalix.CameraControllers
 
         private void ListenerTimerElapsed(object sender, ElapsedEventArgs e)
         {
+            // A tick that comes while an earlier one still loads the cameras is skipped, so one
+            // load at a time works on the camera list and the SDK.
+            if (!System.Threading.Monitor.TryEnter(_loadingLock))
+            {
+                return;
+            }
             try
             {
                 if (!IsConnected)
@@ -214,6 +221,10 @@ namespace Jaldalix.CameraControllers
             }
             catch (CameraInternalException)
             {
+            }
+            finally
+            {
+                System.Threading.Monitor.Exit(_loadingLock);
             }
         }
 
@@ -250,6 +261,8 @@ namespace Jaldalix.CameraControllers
 
         public void Dispose()
         {
+            // Once disposed, the finalizer must not shut the shared SDK down again later.
+            GC.SuppressFinalize(this);
             _timer.Stop();
             _timer.Dispose();
             try

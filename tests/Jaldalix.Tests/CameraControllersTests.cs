@@ -76,6 +76,24 @@ namespace Jaldalix.Tests
         }
 
         [Fact]
+        public void ACanonControllerDisposedEarlierLeavesTheSdkToTheOneInUse()
+        {
+            ConnectCanon(1).Dispose();
+            var controller = ConnectCanon(1);
+            try
+            {
+                GC.Collect();
+                GC.WaitForPendingFinalizers();
+
+                Assert.NotEmpty(CameraAPI.Instance.GetCameras());
+            }
+            finally
+            {
+                controller.Dispose();
+            }
+        }
+
+        [Fact]
         public void PhotoSaverWritesAJpegThatReadsBack()
         {
             byte[] jpeg;
