@@ -36,6 +36,9 @@ namespace Jaldalix.Tests
 
             Assert.Equal(new[] { Path.Combine(images, "001.jpg"), Path.Combine(images, "002.jpg") }, copied);
             Assert.Equal(Path.Combine(images, "003.jpg"), copiedLater);
+            // A pattern with a prefix, as in the documented example, goes on from its own last number.
+            filesManager.RenameAndCopyFile(first[0], images, "img000.jpg");
+            Assert.Equal(Path.Combine(images, "img002.jpg"), filesManager.RenameAndCopyFile(first[0], images, "img000.jpg"));
             Assert.Equal(new[] { 50, 100 }, reported);
             Assert.True(File.Exists(first[0]), "the source file stays");
 

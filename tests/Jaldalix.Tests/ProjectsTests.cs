@@ -32,11 +32,15 @@ namespace Jaldalix.Tests
             var movedTo = TempDirectory.Create();
             Directory.Move(project.ProjectDirectory, Path.Combine(movedTo, "Vase"));
             File.Move(Path.Combine(workingDirectory, "Vase.3dm"), Path.Combine(movedTo, "Vase.3dm"));
-            var reopened = new ProjectManager();
+            var reopened = new ProjectManager { WorkingDirectory = TempDirectory.Create() };
             reopened.LoadProject(Path.Combine(movedTo, "Vase.3dm"));
 
             Assert.Equal(Path.Combine(movedTo, "Vase"), reopened.Project.ProjectDirectory);
             Assert.Equal("photo7", reopened.Project.Id);
+            reopened.Project.NumberOfHorizontalFrames = 36;
+            reopened.SaveProject();
+            reopened.LoadProject(Path.Combine(movedTo, "Vase.3dm"));
+            Assert.Equal(36u, reopened.Project.NumberOfHorizontalFrames);
 
             projectManager.WorkingDirectory = movedTo;
             Assert.True(projectManager.ProjectExists("Vase"));
@@ -141,6 +145,26 @@ namespace Jaldalix.Tests
             Assert.Contains(defaults.Settings.PhotoCaptureSettings.NumberOfVerticalFrames, capture.NumberOfVerticalFramesValues);
             Assert.InRange(defaults.Settings.PhotoProcessorSettings.QualityLevel, 1, 100);
             Assert.Contains("{ imageExtension: '', maxZoom: 1,  }", File.ReadAllText(scriptBuilder.IndexHtmlFile));
+        }
+
+        [Fact]
+        public void AViewerBuildThatFailsIsReportedInsteadOfShownAsBuilt()
+        {
+            var locator = new ViewModelLocator();
+            var main = locator.MainViewModel;
+            var scriptBuilderViewModel = locator.ScriptBuilderViewModel;
+            var projectManagerViewModel = locator.ProjectManagerViewModel;
+            projectManagerViewModel.WorkingDirectory = TempDirectory.Create();
+            projectManagerViewModel.NewProjectName = "Lamp";
+            projectManagerViewModel.CreateProjectCommand.Execute(null);
+            var export = Path.Combine(projectManagerViewModel.WorkingDirectory, "Lamp", "Output");
+            File.WriteAllText(Path.Combine(export, "img", "001.jpg"), "frame");
+            // A folder where the page goes makes copying the template fail.
+            Directory.CreateDirectory(Path.Combine(export, "index.html"));
+
+            scriptBuilderViewModel.IsPreviewActivated = true;
+
+            Wait.Until(() => main.CommonStatusMessage == Jaldalix._3DMaker.Properties.Resources.ScriptBuildingErrorMessage, "the error message");
         }
 
         [Fact]

@@ -37,13 +37,15 @@ namespace Jaldalix._3DMaker.Helpers
         }
 
         /// <summary>
-        /// Only files with the pattern's extension are looked at, and only a name made entirely of
-        /// digits counts. Otherwise numbering starts at 1.
+        /// Only files with the pattern's prefix and extension are looked at, and only a name made of
+        /// that prefix and digits counts. Otherwise numbering starts at 1.
         /// </summary>
         public static string GenerateNextLastAvailableFilePath(string directory, string fileNamePattern)
         {
             string fileName;
-            string pattern = '*' + Path.GetExtension(fileNamePattern);
+            // The prefix is the text before the number, "img" in "img000.jpg".
+            string prefix = fileNamePattern.Substring(0, fileNamePattern.IndexOf('0'));
+            string pattern = prefix + '*' + Path.GetExtension(fileNamePattern);
             string[] files = Directory.GetFiles(directory, pattern);
             // The sort is by text, so the last file is the highest number only when names are
             // equally zero-padded. Unpadded, "9" sorts after "10".
@@ -51,7 +53,7 @@ namespace Jaldalix._3DMaker.Helpers
             if (files.Length > 0)
             {
                 string lastFile = files[files.Length - 1];
-                string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(lastFile);
+                string fileNameWithoutExtension = Path.GetFileNameWithoutExtension(lastFile).Substring(prefix.Length);
                 int lastFileNumber;
                 if (Int32.TryParse(fileNameWithoutExtension, out lastFileNumber))
                 {

@@ -84,5 +84,6 @@ namespace Jaldalix._3DMaker.Properties
         internal static string CameraErrorMessage { get { return ResourceManager.GetString("CameraErrorMessage", Culture); } }
         internal static string ProjectExistsMessage { get { return ResourceManager.GetString("ProjectExistsMessage", Culture); } }
         internal static string ProjectFilesFilter { get { return ResourceManager.GetString("ProjectFilesFilter", Culture); } }
+        internal static string ScriptBuildingErrorMessage { get { return ResourceManager.GetString("ScriptBuildingErrorMessage", Culture); } }
     }
 }

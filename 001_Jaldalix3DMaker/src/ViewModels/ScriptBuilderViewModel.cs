@@ -345,7 +345,7 @@ namespace Jaldalix._3DMaker.ViewModels
         /// <summary>
         /// This runs off the UI thread. With no exported files it only reports, and only while the
         /// preview or embed editor is shown. The continuation runs after an early return or a
-        /// failed build too.
+        /// failed build too; a failed build is logged and reported instead of the built message.
         /// </summary>
         private void Build()
         {
@@ -365,16 +365,27 @@ namespace Jaldalix._3DMaker.ViewModels
                     SetCommonStatusMessage(numberOfImages != _projectProvider.Project.NumberOfHorizontalFrames * _projectProvider.Project.NumberOfVerticalFrames ?
                         Resources.WrongNumberOfExportedImagesMessage : Resources.ScriptBuilt);
 
-                _scriptBuilder.PhotoId = _projectProvider.Project.Id;
-                // The count above guarantees a file exists here. Every image is assumed to share
-                // the first file's extension.
-                _scriptBuilder.PhotoExtension = GetExtensionOfImages();
-                _scriptBuilder.NumberOfHorizontalFrames = _projectProvider.Project.NumberOfHorizontalFrames;
-                _scriptBuilder.NumberOfVerticalFrames = _projectProvider.Project.NumberOfVerticalFrames;
-                _scriptBuilder.Build();
+                // One build at a time: a build that a later change starts waits for the running
+                // one, as both work on the same builder.
+                lock (_scriptBuilder)
+                {
+                    _scriptBuilder.PhotoId = _projectProvider.Project.Id;
+                    // The count above guarantees a file exists here. Every image is assumed to
+                    // share the first file's extension.
+                    _scriptBuilder.PhotoExtension = GetExtensionOfImages();
+                    _scriptBuilder.NumberOfHorizontalFrames = _projectProvider.Project.NumberOfHorizontalFrames;
+                    _scriptBuilder.NumberOfVerticalFrames = _projectProvider.Project.NumberOfVerticalFrames;
+                    _scriptBuilder.Build();
+                }
             })
             .ContinueWith(building =>
                 {
+                    if (building.Exception != null)
+                    {
+                        Log.Write(building.Exception.InnerException.ToString(), this, Log.MessageType.Error);
+                        SetCommonStatusMessage(Resources.ScriptBuildingErrorMessage);
+                        return;
+                    }
                     UpdatePreview();
                     Log.Write("Script is built", this);
                 }, _uiScheduler);

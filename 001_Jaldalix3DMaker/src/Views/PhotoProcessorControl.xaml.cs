@@ -573,13 +573,14 @@ namespace Jaldalix._3DMaker.Views
 
 
         /// <summary>
-        /// The adorner is created first, then given the current ratio, pixel rectangle and opacity.
-        /// Each of these refresh calls does nothing while no adorner exists.
+        /// The adorner is created first, then given the current source, ratio, pixel rectangle and
+        /// opacity. Each of these refresh calls does nothing while no adorner exists.
         /// </summary>
         public void WatermarkEnable()
         {
             _watermarkEnabled = true;
             AddWatermarkAdornerToElement(currentImage);
+            RefreshWatermarkSource();
             RefreshWatermarkRatio();
             RefreshWatermarkRect();
             RefreshOpacity();

@@ -72,6 +72,9 @@ namespace Jaldalix._3DMaker.Models.Projects
                 if (!Directory.Exists(Project.ProjectDirectory))
                     UpdateProjectDirectory(projectFile, Project);
             }
+            // The project is saved back where it was loaded from, as SaveProject writes into
+            // WorkingDirectory.
+            WorkingDirectory = Path.GetDirectoryName(projectFile);
 
             // Raised only after Project is set, because OnProjectChanged reads the current
             // project's name.
