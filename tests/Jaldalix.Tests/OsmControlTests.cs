@@ -117,6 +117,7 @@ namespace Jaldalix.Tests
             private readonly int _master = posix_openpt(0x102); // O_RDWR | O_NOCTTY
             private readonly StringBuilder _received = new StringBuilder();
             private CommandSenderSerialPortControl _sender;
+            private Thread _answering;
 
             public string Received
             {
@@ -139,7 +140,8 @@ namespace Jaldalix.Tests
                 streamType.GetField("write_timeout", Private).SetValue(stream, -1);
                 typeof(SerialPort).GetField("stream", Private).SetValue(_sender.SerialPort, stream);
                 typeof(SerialPort).GetField("is_open", Private).SetValue(_sender.SerialPort, true);
-                new Thread(() => Answer(reply)) { IsBackground = true }.Start();
+                _answering = new Thread(() => Answer(reply)) { IsBackground = true };
+                _answering.Start();
                 return _sender;
             }
 
@@ -157,9 +159,14 @@ namespace Jaldalix.Tests
                 }
             }
 
+            /// <summary>
+            /// Closing the port ends the answering thread's read; the terminal is closed only then,
+            /// so that its number, when given to the next one, is not read from here.
+            /// </summary>
             public void Dispose()
             {
                 _sender.CloseCom();
+                _answering.Join();
                 close(_master);
             }
 

@@ -9,9 +9,8 @@ namespace Jaldalix._3DMaker.Helpers
 
         public Updater()
         {
-            // Resolved against the current directory at construction, which need not be the
-            // executable's folder.
-            _updaterExeFile = Path.Combine(System.Environment.CurrentDirectory, "Updater.exe");
+            // Resolved against the executable's folder, whatever the current directory is.
+            _updaterExeFile = Path.Combine(System.AppDomain.CurrentDomain.BaseDirectory, "Updater.exe");
         }
 
         public void CheckUpdate()

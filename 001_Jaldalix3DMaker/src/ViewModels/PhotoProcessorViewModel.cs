@@ -863,12 +863,13 @@ namespace Jaldalix._3DMaker.ViewModels
         {
             StartLongOperation();
             // Both export folders are emptied before anything is written, so after a run they hold
-            // only this run's files. The completion message is sent and input is re-enabled on the
-            // UI thread.
+            // only this run's files. Nothing is exported after a failed clear. The completion
+            // message is sent when the export succeeded, and input is re-enabled on the UI thread.
             ClearExportedPhotoFolderAsync().ContinueWith(clearing => ExportPhotosAsync()
                 .ContinueWith(exporting =>
                     {
-                        SendMessage("ImagesIsExportedToken", new NotificationEventArgs());
+                        if (exporting.Exception == null)
+                            SendMessage("ImagesIsExportedToken", new NotificationEventArgs());
                         EndLongOperation();
                     }, _uiScheduler), TaskContinuationOptions.NotOnFaulted);
         }
@@ -1066,13 +1067,15 @@ namespace Jaldalix._3DMaker.ViewModels
             if (adding.Exception.InnerException is SizeNotMatchException)
                 CompleteAsyncOperation(adding, Resources.CanNotAddPhotoMessage,
                     null);
-
-            if (adding.Exception.InnerException is NotSupportedException)
+            else if (adding.Exception.InnerException is NotSupportedException)
             {
                 _userNotificationsProvider.ExtendedNotify(Resources.LoadingPhotosErrorMessage,
                     Resources.NeedCodecMessage);
                 EndLongOperation();
             }
+            // Any other failure, an I/O error for example, is reported too.
+            else
+                CompleteAsyncOperation(adding, Resources.LoadingPhotosErrorMessage);
         }
 
         private int GetProportionalHeight(int width)
@@ -1257,21 +1260,24 @@ namespace Jaldalix._3DMaker.ViewModels
         private Task ClearExportedPhotoFolderAsync()
         {
             SetCommonStatusMessage(Resources.ClearExportFolderMessage);
-            return _taskFactory.StartNew(() =>
+            // The clearing itself is returned, so a failed clear faults the task the caller waits
+            // on; the report runs beside it, as in CopyPhotosAsync.
+            var task = _taskFactory.StartNew(() =>
                 {
                     _photoFilesManager.DeleteAllFiles(_exportedImagesDirectory);
                     _photoFilesManager.DeleteAllFiles(_exportedZoomImagesDirectory);
-                })
-                .ContinueWith(deleting =>
+                });
+            task.ContinueWith(deleting =>
                     CompleteAsyncOperation(deleting, Resources.ClearingExportFolderErrorMessage,
                         Resources.ClearingFolderCompletedMessage),
                         CancellationToken.None, TaskContinuationOptions.None, _uiScheduler);
+            return task;
         }
 
         private Task ExportPhotosAsync()
         {
             SetCommonStatusMessage(Resources.ExportingPhotosMessage);
-            return _taskFactory.StartNew(() =>
+            var task = _taskFactory.StartNew(() =>
                 {
                     // There are two passes with the same format and quality. The regular size goes
                     // into the export folder, then the zoom size into the zoom folder.
@@ -1282,11 +1288,12 @@ namespace Jaldalix._3DMaker.ViewModels
                     _photoManager.ResizeAndExportAll(
                         ExportZoomWidth, ExportZoomHeight, ExportFormat, QualityLevel,
                         _exportedZoomImagesDirectory, _progress);
-                })
-                .ContinueWith(exporting =>
+                });
+            task.ContinueWith(exporting =>
                     CompleteAsyncOperation(exporting, Resources.ExportingPhotosErrorMessage,
                         Resources.ExportingPhotosCompletedMessage),
                         _uiScheduler);
+            return task;
         }
         #endregion
 

@@ -82,7 +82,7 @@ namespace Jaldalix._3DMaker.Models.Exporting
         public ScriptBuilder(IFilesManager filesManager)
         {
             _filesManager = filesManager;
-            _scriptsTemplatesDirectory = Path.Combine(Directory.GetCurrentDirectory(), "ScriptsTemplates");
+            _scriptsTemplatesDirectory = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ScriptsTemplates");
             AvailableScriptTypes = new List<ScriptType> {ScriptType.Simple, ScriptType.Advanced};
             // Set through the property so SetScriptParameters runs.
             ScriptType = ScriptType.Simple;

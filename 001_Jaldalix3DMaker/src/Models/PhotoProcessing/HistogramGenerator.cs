@@ -62,7 +62,8 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
                         output.Add(drawableImage);
                     }
                     // The merged image of all drawn layers becomes the last entry in images.
-                    images.Add(output.Merge().ToBitmapSource());
+                    using (var merged = output.Merge())
+                        images.Add(merged.ToBitmapSource());
                 }
             }
             // Entries follow the order the dictionary was filled: red, green, blue, average, then
@@ -156,7 +157,7 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
 
         private DrawableLine[] BuildLines(int[] array, int height)
         {
-            var array255 = new DrawableLine[255];
+            var array255 = new DrawableLine[array.Length];
             for (int i = 0; i < array255.Length; i++)
                 array255[i] = new DrawableLine(i, height, i, height - array[i]);
             return array255;
