@@ -1,10 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
+using System.Threading;
 using System.Timers;
 using Jaldalix.CameraControllers.Events;
 using Jaldalix.CameraControllers.Exceptions;
 using Jaldalix.CanonCameraSDK;
 using Jaldalix.CanonCameraSDK.Events;
+using Jaldalix.CanonCameraSDK.Exceptions;
 using Jaldalix.OxLogger;
 using Timer = System.Timers.Timer;
 
@@ -15,7 +18,7 @@ namespace Jaldalix.CameraControllers
         #region Fields
 
         private readonly CameraAPI _cameraApi;
-        private System.Collections.Generic.List<Camera> _cameras;
+        private List<Camera> _cameras;
         private bool _isConnected;
         private readonly Timer _timer;
         private bool _sdkIsInitialized;
@@ -86,7 +89,7 @@ namespace Jaldalix.CameraControllers
         {
             _timer = new Timer(2500);
             _timer.Elapsed += ListenerTimerElapsed;
-            _cameras = new System.Collections.Generic.List<Camera>();
+            _cameras = new List<Camera>();
             _cameraApi = CameraAPI.Instance;
             InitializeSDK();
             StartListener();
@@ -178,7 +181,7 @@ namespace Jaldalix.CameraControllers
                 TerminateSDK();
                 // The SDK is shut down and brought up again before the retry, and this thread is
                 // blocked for one second in between.
-                System.Threading.Thread.Sleep(1000);
+                Thread.Sleep(1000);
                 InitializeSDK();
                 // Only one immediate retry is made. The flag is cleared only after a successful
                 // load, so once both attempts fail, each later timer tick makes a single attempt
@@ -208,7 +211,7 @@ namespace Jaldalix.CameraControllers
         {
             // A tick that comes while an earlier one still loads the cameras is skipped, so one
             // load at a time works on the camera list and the SDK.
-            if (!System.Threading.Monitor.TryEnter(_loadingLock))
+            if (!Monitor.TryEnter(_loadingLock))
             {
                 return;
             }
@@ -224,7 +227,7 @@ namespace Jaldalix.CameraControllers
             }
             finally
             {
-                System.Threading.Monitor.Exit(_loadingLock);
+                Monitor.Exit(_loadingLock);
             }
         }
 
@@ -269,7 +272,7 @@ namespace Jaldalix.CameraControllers
             {
                 _cameraApi.Dispose();
             }
-            catch (Jaldalix.CanonCameraSDK.Exceptions.CameraException)
+            catch (CameraException)
             {
             }
         }

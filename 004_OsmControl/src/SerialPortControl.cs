@@ -118,24 +118,24 @@ namespace OsmControl
         /// Timeouts of -1 mean SerialPort.InfiniteTimeout, so reads and writes block until data
         /// arrives. The chosen port is listed as available before any search runs.
         /// </summary>
-        public SerialPortControl(string portName, int baundRate)
+        public SerialPortControl(string portName, int baudRate)
         {
             PortName = portName;
-            BaudRate = baundRate;
+            BaudRate = baudRate;
             ReadTimeout = -1;
             WriteTimeout = -1;
             AvailablePortsNames.Add(PortName);
         }
 
-        public SerialPortControl(string portName, int baundRate, int readTimeout, int writeTimeout)
-            : this(portName, baundRate)
+        public SerialPortControl(string portName, int baudRate, int readTimeout, int writeTimeout)
+            : this(portName, baudRate)
         {
             ReadTimeout = readTimeout;
             WriteTimeout = writeTimeout;
         }
 
-        public SerialPortControl(string portName, int baundRate, Parity parity, int dataBits, StopBits stopBits)
-            : this(portName, baundRate)
+        public SerialPortControl(string portName, int baudRate, Parity parity, int dataBits, StopBits stopBits)
+            : this(portName, baudRate)
         {
             Parity = parity;
             DataBits = dataBits;
@@ -189,12 +189,12 @@ namespace OsmControl
             }
             else
             {
-                var selecteIsExist = false; 
+                var selectedPortExists = false; 
                 foreach (var name in comList)
                 {
-                    if (name == selectedPort) selecteIsExist = true; 
+                    if (name == selectedPort) selectedPortExists = true; 
                 }
-                if (selecteIsExist)
+                if (selectedPortExists)
                 {
                     PortName = selectedPort;
                     if (PortIsAvailable != null) PortIsAvailable(this, new EventArgs());
@@ -336,12 +336,12 @@ namespace OsmControl
             Load();
         }
 
-        public CommandSenderSerialPortControl(string portName, int baundRate) : base(portName, baundRate)
+        public CommandSenderSerialPortControl(string portName, int baudRate) : base(portName, baudRate)
         {
             Load();
         }
 
-        public CommandSenderSerialPortControl(string portName, int baundRate, int readTimeout, int writeTimeout) : base(portName, baundRate, readTimeout, writeTimeout)
+        public CommandSenderSerialPortControl(string portName, int baudRate, int readTimeout, int writeTimeout) : base(portName, baudRate, readTimeout, writeTimeout)
         {
             Load();
         }
@@ -366,21 +366,17 @@ namespace OsmControl
         /// </summary>
         public void SendCommand(string codeInString) 
         {
-            var f = codeInString.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries);
-            var s = new List<string>();
-            s.AddRange(f);
-            for (int i = 0; i < s.Count; i++)
+            var commands = new List<string>(codeInString.Split(new[] { Separator }, StringSplitOptions.RemoveEmptyEntries));
+            for (int i = 0; i < commands.Count; i++)
             {
-                s[i] = s[i] + Separator;
+                commands[i] = commands[i] + Separator;
             }
-            SendCommand(s);
+            SendCommand(commands);
         }
 
         public void SendCommand(string[] codeArray)
         {
-            var s = new List<string>();
-            s.AddRange(codeArray);
-            SendCommand(s);
+            SendCommand(new List<string>(codeArray));
         }
 
         /// <summary>
@@ -421,10 +417,10 @@ namespace OsmControl
 
         private void SendCharToCom(char ch)
         {
-            var chArrar = new[] { ch };
+            var chars = new[] { ch };
             try
             {
-                SerialPort.Write(chArrar, 0, chArrar.Length);
+                SerialPort.Write(chars, 0, chars.Length);
             }
             catch (Exception e)
             {
@@ -453,20 +449,20 @@ namespace OsmControl
             }
             int i = 0;
             // Empty command strings have nothing to send and are left out.
-            codeList = ((List<string>)codeList).FindAll(code => !string.IsNullOrEmpty(code));
-            var k = (codeList as List<string>).Count;
+            var commands = ((List<string>)codeList).FindAll(code => !string.IsNullOrEmpty(code));
+            var count = commands.Count;
             ErrorClear();
             TerminalMessage = "\n  -----------\n";
             _comDataReceived.Reset();
-            foreach (var code in (List<string>)codeList)
+            foreach (var code in commands)
             {
-                var k1 = code.ToCharArray();
-                SendCharToCom(k1[0], AbortByTimeout);
-                for (int j = 1; j < k1.Length; j++)
+                var chars = code.ToCharArray();
+                SendCharToCom(chars[0], AbortByTimeout);
+                for (int j = 1; j < chars.Length; j++)
                 {
                     _comDataReceived.WaitOne();
                     _comDataReceived.Reset();
-                    SendCharToCom(k1[j], AbortByTimeout);
+                    SendCharToCom(chars[j], AbortByTimeout);
                 }
                 _comDataReceived.WaitOne();
                 _comDataReceived.Reset();
@@ -475,14 +471,13 @@ namespace OsmControl
                 // sends no further reset.
                 if (Error && code != ResetCommand)
                 {
-                    var a = new List<string> {ResetCommand};
-                    SendListOfStringToCom(a);
+                    SendListOfStringToCom(new List<string> {ResetCommand});
                     if (CommandFailed != null) CommandFailed(this, new EventArgs());
                     break;
                 }
                 i++;
                 // Integer percentage; for example, 2 of 3 commands gives 66.
-                SentPercentage = i * 100 / k;
+                SentPercentage = i * 100 / count;
             }
         }
 
