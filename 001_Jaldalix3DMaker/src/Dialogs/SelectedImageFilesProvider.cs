@@ -7,7 +7,7 @@ namespace Jaldalix._3DMaker.Dialogs
 {
     class SelectedImageFilesProvider : ISelectedImageFilesProvider
     {
-        #region Overriden methods
+        #region ISelectedImageFilesProvider implementation
 
         /// <summary>
         /// Returns every selected path, or null rather than an empty array when the dialog is

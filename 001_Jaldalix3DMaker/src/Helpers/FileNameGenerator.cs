@@ -58,7 +58,7 @@ namespace Jaldalix._3DMaker.Helpers
                 if (Int32.TryParse(fileNameWithoutExtension, out lastFileNumber))
                 {
                     int newFileNumber = lastFileNumber + 1;
-                    fileName = GetNumericFileName(newFileNumber, fileNamePattern); ;
+                    fileName = GetNumericFileName(newFileNumber, fileNamePattern);
                     return Path.Combine(directory, fileName);
                 }
             }

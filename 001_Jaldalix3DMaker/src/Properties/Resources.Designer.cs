@@ -31,9 +31,9 @@ namespace Jaldalix._3DMaker.Properties
         internal static string ClearingFolderCompletedMessage { get { return ResourceManager.GetString("ClearingFolderCompletedMessage", Culture); } }
         internal static string CommandIsDoneMessage { get { return ResourceManager.GetString("CommandIsDoneMessage", Culture); } }
         internal static string CommandIsRunMessage { get { return ResourceManager.GetString("CommandIsRunMessage", Culture); } }
-        internal static string CopingPhotoErrorMessage { get { return ResourceManager.GetString("CopingPhotoErrorMessage", Culture); } }
-        internal static string CopingPhotosErrorMessage { get { return ResourceManager.GetString("CopingPhotosErrorMessage", Culture); } }
-        internal static string CopingPhotosMessage { get { return ResourceManager.GetString("CopingPhotosMessage", Culture); } }
+        internal static string CopyingPhotoErrorMessage { get { return ResourceManager.GetString("CopyingPhotoErrorMessage", Culture); } }
+        internal static string CopyingPhotosErrorMessage { get { return ResourceManager.GetString("CopyingPhotosErrorMessage", Culture); } }
+        internal static string CopyingPhotosMessage { get { return ResourceManager.GetString("CopyingPhotosMessage", Culture); } }
         internal static string CropRectInfo { get { return ResourceManager.GetString("CropRectInfo", Culture); } }
         internal static string DefaultSettingsLoadedMessage { get { return ResourceManager.GetString("DefaultSettingsLoadedMessage", Culture); } }
         internal static string DefaultWorkingDirectoryName { get { return ResourceManager.GetString("DefaultWorkingDirectoryName", Culture); } }
@@ -41,7 +41,7 @@ namespace Jaldalix._3DMaker.Properties
         internal static string DeletingPhotosErrorMessage { get { return ResourceManager.GetString("DeletingPhotosErrorMessage", Culture); } }
         internal static string DeviceNotFoundMessage { get { return ResourceManager.GetString("DeviceNotFoundMessage", Culture); } }
         internal static string DevicesFoundMessage { get { return ResourceManager.GetString("DevicesFoundMessage", Culture); } }
-        internal static string DigitsAndLettersOnlyValidationMassage { get { return ResourceManager.GetString("DigitsAndLettersOnlyValidationMassage", Culture); } }
+        internal static string DigitsAndLettersOnlyValidationMessage { get { return ResourceManager.GetString("DigitsAndLettersOnlyValidationMessage", Culture); } }
         internal static string ExportingPhotosCompletedMessage { get { return ResourceManager.GetString("ExportingPhotosCompletedMessage", Culture); } }
         internal static string ExportingPhotosErrorMessage { get { return ResourceManager.GetString("ExportingPhotosErrorMessage", Culture); } }
         internal static string ExportingPhotosMessage { get { return ResourceManager.GetString("ExportingPhotosMessage", Culture); } }

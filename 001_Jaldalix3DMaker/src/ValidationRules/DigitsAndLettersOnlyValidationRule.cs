@@ -19,7 +19,7 @@ namespace Jaldalix._3DMaker.ValidationRules
             if (string.IsNullOrWhiteSpace(valueAsString) ||
                 valueAsString.IndexOfAny(Path.GetInvalidFileNameChars()) > -1 ||
                 valueAsString.IndexOfAny(new[] { '<', '>', ' ', '#', '!', '$', '%' }) > -1)
-                return new ValidationResult(false, Resources.DigitsAndLettersOnlyValidationMassage);
+                return new ValidationResult(false, Resources.DigitsAndLettersOnlyValidationMessage);
 
             return ValidationResult.ValidResult;
         }

@@ -38,8 +38,8 @@ namespace Jaldalix._3DMaker.ViewModels
 
         private DelegateCommand _resetDeviceSettingToDefaultCommand;
 
-        private DelegateCommand _turnTableMoveForward;
-        private DelegateCommand _turnTableMoveRewind;
+        private DelegateCommand _turnTableMoveForwardCommand;
+        private DelegateCommand _turnTableMoveRewindCommand;
 
         private DelegateCommand _turnTableMoveToNextFrameCommand;
         private DelegateCommand _turnTableMoveToPrevFrameCommand;
@@ -394,7 +394,7 @@ namespace Jaldalix._3DMaker.ViewModels
         /// </summary>
         public DelegateCommand TurnTableMoveForwardCommand
         {
-            get { return _turnTableMoveForward ?? (_turnTableMoveForward = new DelegateCommand(() => _controller.TurnTableMoveForward())); }
+            get { return _turnTableMoveForwardCommand ?? (_turnTableMoveForwardCommand = new DelegateCommand(() => _controller.TurnTableMoveForward())); }
         }
 
         /// <summary>
@@ -402,7 +402,7 @@ namespace Jaldalix._3DMaker.ViewModels
         /// </summary>
         public DelegateCommand TurnTableMoveRewindCommand
         {
-            get { return _turnTableMoveRewind ?? (_turnTableMoveRewind = new DelegateCommand(() => _controller.TurnTableMoveRewind())); }
+            get { return _turnTableMoveRewindCommand ?? (_turnTableMoveRewindCommand = new DelegateCommand(() => _controller.TurnTableMoveRewind())); }
         }
 
         /// <summary>

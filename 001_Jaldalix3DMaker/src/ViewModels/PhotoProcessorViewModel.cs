@@ -885,7 +885,7 @@ namespace Jaldalix._3DMaker.ViewModels
             if (CopyingToOriginalsDirectoryEnabled)
                 CopyPhotosAsync(files, _originalImagesDirectory, namePattern);
             CopyPhotosAsync(files, _imagesDirectory, namePattern)
-                .ContinueWith(coping => AddPhotosAsync(coping.Result))
+                .ContinueWith(copying => AddPhotosAsync(copying.Result))
                 .ContinueWith(adding => EndLongOperation(), _uiScheduler);
         }
 
@@ -900,7 +900,7 @@ namespace Jaldalix._3DMaker.ViewModels
                 CopyPhotoAsync(file, _originalImagesDirectory, namePattern);
             
             CopyPhotoAsync(file, _imagesDirectory, namePattern)
-                .ContinueWith(coping => AddPhotoAsync(coping.Result), TaskContinuationOptions.NotOnFaulted);
+                .ContinueWith(copying => AddPhotoAsync(copying.Result), TaskContinuationOptions.NotOnFaulted);
         }
 
         private void RunRemoveAndDeletePhotoOperation(int number)
@@ -1201,7 +1201,7 @@ namespace Jaldalix._3DMaker.ViewModels
             // This goes through the SelectedPhoto setter so the selection-related properties are
             // raised.
             SelectedPhoto = null;
-            Log.Write($"All photo removed", this);
+            Log.Write("All photo removed", this);
         }
 
         private void DeletePhotoFile(IPhoto photo)
@@ -1229,10 +1229,10 @@ namespace Jaldalix._3DMaker.ViewModels
         private Task<string[]> CopyPhotosAsync(string[] files, string destinationDirectory, string namePattern)
         {
             Log.Write("Coping photo files...", this);
-            SetCommonStatusMessage(Resources.CopingPhotosMessage);
+            SetCommonStatusMessage(Resources.CopyingPhotosMessage);
             var task = _taskFactory.StartNew(() =>
             _photoFilesManager.RenameAndCopyFiles(files, destinationDirectory, namePattern, _progress));
-            task.ContinueWith(coping => CompleteAsyncOperation(coping, Resources.CopingPhotosErrorMessage), _uiScheduler);
+            task.ContinueWith(copying => CompleteAsyncOperation(copying, Resources.CopyingPhotosErrorMessage), _uiScheduler);
             return task;
         }
 
@@ -1240,8 +1240,8 @@ namespace Jaldalix._3DMaker.ViewModels
         {
             var task = _taskFactory.StartNew(() =>
                 _photoFilesManager.RenameAndCopyFile(file, destinationDirectory, namePattern));
-            task.ContinueWith(coping => 
-                CompleteAsyncOperation(coping, Resources.CopingPhotoErrorMessage), _uiScheduler);
+            task.ContinueWith(copying => 
+                CompleteAsyncOperation(copying, Resources.CopyingPhotoErrorMessage), _uiScheduler);
             return task;
         }
 

@@ -23,7 +23,7 @@ namespace Jaldalix._3DMaker.ViewModels
         private readonly IProjectProvider _projectProvider;
         private readonly IFilesManager _filesManager;
         private readonly ScriptBuilder _scriptBuilder;
-        private ICommand _exportScriptCommand;
+        private ICommand _openInBrowserCommand;
         private bool _clockwiseRotation;
         private decimal _speed;
         private decimal _openingSpeed;
@@ -297,7 +297,7 @@ namespace Jaldalix._3DMaker.ViewModels
         {
             // This stays disabled until a script exists. UpdatePreview requeries it after each
             // build.
-            get { return _exportScriptCommand ?? (_exportScriptCommand = new AutoCanExecuteCommandWrapper(new DelegateCommand(() => _scriptBuilder.OpenInBrowser(), () => _scriptBuilder.ScriptIsBuilt))); }
+            get { return _openInBrowserCommand ?? (_openInBrowserCommand = new AutoCanExecuteCommandWrapper(new DelegateCommand(() => _scriptBuilder.OpenInBrowser(), () => _scriptBuilder.ScriptIsBuilt))); }
         }
 
         public ICommand BrowseOutputFolderCommand

@@ -25,20 +25,20 @@ namespace Jaldalix._3DMaker.ViewModels
 
         public ObservableCollection<string> SettingsNames { get; set; }
 
-        private string _selectedSettingsNameName;
+        private string _selectedSettingsName;
 
         public string SelectedSettingsName 
         {
             get
             {
-                return _selectedSettingsNameName;
+                return _selectedSettingsName;
             }
             set 
             {
                    // Assigning a name loads that profile at once. This happens in the constructor,
                    // after a delete and after an add.
-                   _selectedSettingsNameName = value;
-                   _settingsStorage.LoadSettings(_selectedSettingsNameName);
+                   _selectedSettingsName = value;
+                   _settingsStorage.LoadSettings(_selectedSettingsName);
 
                    SetCommonStatusMessage(Resources.SettingsLoadedMessage);
 

@@ -99,15 +99,15 @@ namespace Jaldalix._3DMaker.Views
 
         public uint CropRelativeHeight
         {
-            get { return (uint)GetValue(RelativeHeightProperty); }
-            set { SetValue(RelativeHeightProperty, value); }
+            get { return (uint)GetValue(CropRelativeHeightProperty); }
+            set { SetValue(CropRelativeHeightProperty, value); }
         }
 
 
         public uint CropRelativeWidth
         {
-            get { return (uint)GetValue(RelativeWidthProperty); }
-            set { SetValue(RelativeWidthProperty, value); }
+            get { return (uint)GetValue(CropRelativeWidthProperty); }
+            set { SetValue(CropRelativeWidthProperty, value); }
         }
 
 
@@ -119,11 +119,11 @@ namespace Jaldalix._3DMaker.Views
             DependencyProperty.Register("CropFixedRatio", typeof (bool), typeof (PhotoProcessorControl),
                                         new PropertyMetadata(false, CropRatioChanged));
 
-        public static readonly DependencyProperty RelativeHeightProperty =
+        public static readonly DependencyProperty CropRelativeHeightProperty =
             DependencyProperty.Register("CropRelativeHeight", typeof (uint), typeof (PhotoProcessorControl),
                                         new PropertyMetadata((uint) 0, CropRatioChanged));
 
-        public static readonly DependencyProperty RelativeWidthProperty =
+        public static readonly DependencyProperty CropRelativeWidthProperty =
             DependencyProperty.Register("CropRelativeWidth", typeof (uint), typeof (PhotoProcessorControl),
                                         new PropertyMetadata((uint) 0, CropRatioChanged));
 
@@ -229,7 +229,7 @@ namespace Jaldalix._3DMaker.Views
         public void UpdateCropRatio()
         {
             if (CropFixedRatio)
-                _currentCropRatio = (double) CropRelativeWidth/(double) CropRelativeHeight;
+                _currentCropRatio = (double) CropRelativeWidth/CropRelativeHeight;
             else
                 _currentCropRatio = null;
 
@@ -521,7 +521,7 @@ namespace Jaldalix._3DMaker.Views
         {
             WatermarkRelativeWidth = 320;
             WatermarkRelativeHeight = 240;
-            _originalWatermarkRatio = (double?) WatermarkRelativeWidth/(double?) WatermarkRelativeHeight;
+            _originalWatermarkRatio = (double) WatermarkRelativeWidth/WatermarkRelativeHeight;
 
             IsWatermarkGridEnabled = false;
             WatermarkFixedRatio = true;
@@ -539,7 +539,7 @@ namespace Jaldalix._3DMaker.Views
                 return;
 
             if (WatermarkCustomRatio)
-                _currentWatermarkRatio = (double?) WatermarkRelativeWidth/(double?) WatermarkRelativeHeight;
+                _currentWatermarkRatio = (double) WatermarkRelativeWidth/WatermarkRelativeHeight;
             else if (WatermarkFixedRatio)
                 _currentWatermarkRatio = _originalWatermarkRatio;
             else
@@ -646,7 +646,7 @@ namespace Jaldalix._3DMaker.Views
 
         #endregion
 
-        #region Contructor and others
+        #region Constructor and others
 
 
 

@@ -48,11 +48,6 @@ namespace Jaldalix._3DMaker.Models.CameraControllers
         /// </summary>
         public bool CanPhotosAutoSave => _cameraController is IPhotoLoader;
 
-        void ICameraManager.Dispose()
-        {
-            Dispose();
-        }
-
         public CameraManager(ICameraFactory cameraFactory, IPhotoFileSaver photoFileSaver)
         {
             _cameraFactory = cameraFactory;
@@ -105,12 +100,12 @@ namespace Jaldalix._3DMaker.Models.CameraControllers
         public void Dispose(ICameraController cameraController)
         {
             // Controllers that are not IDisposable are left as they are.
-            var cameraDispasable = cameraController as IDisposable;
-            if (cameraDispasable != null)
+            var disposableCamera = cameraController as IDisposable;
+            if (disposableCamera != null)
             {
                 try
                 {
-                    cameraDispasable.Dispose();
+                    disposableCamera.Dispose();
                     Log.Write("Camera controller disposed", this);
                 }
                 catch (Exception ex)

@@ -157,15 +157,15 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
 
         private DrawableLine[] BuildLines(int[] array, int height)
         {
-            var array255 = new DrawableLine[array.Length];
-            for (int i = 0; i < array255.Length; i++)
-                array255[i] = new DrawableLine(i, height, i, height - array[i]);
-            return array255;
+            var lines = new DrawableLine[array.Length];
+            for (int i = 0; i < lines.Length; i++)
+                lines[i] = new DrawableLine(i, height, i, height - array[i]);
+            return lines;
         }
 
         private int[] CalculateMiddleHistogramArray(Dictionary<Channels, int[]> histogramsDictionary)
         {
-            int count = histogramsDictionary.Count();
+            int count = histogramsDictionary.Count;
             int[] histogramArray = new int[256];
             foreach (var kv in histogramsDictionary)
             {
@@ -182,11 +182,11 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
         private MagickImage DrawHistogram(DrawableLine[] lines, MagickColor color, int width, int height)
         {
             // A transparent background lets the layers show through one another when merged.
-            MagickImage magicImage = new MagickImage(MagickColors.Transparent, (uint)width, (uint)height);
-            magicImage.Settings.FillColor = color;
+            MagickImage magickImage = new MagickImage(MagickColors.Transparent, (uint)width, (uint)height);
+            magickImage.Settings.FillColor = color;
             if (lines != null)
-                magicImage.Draw(lines);
-            return magicImage;
+                magickImage.Draw(lines);
+            return magickImage;
         }
     }
 }

@@ -51,9 +51,9 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing
 
         public List<IPhotoCommand> CommandsQueue { get; private set; }
 
-        public bool CanUndo { get { return UndoCommands.Count != default(int); } }
+        public bool CanUndo { get { return UndoCommands.Count != 0; } }
 
-        public bool CanRedo { get { return RedoCommands.Count != default(int); } }
+        public bool CanRedo { get { return RedoCommands.Count != 0; } }
 
         public bool IsPreviewMode { get; private set; }
 

@@ -40,7 +40,7 @@ namespace Jaldalix._3DMaker.Models.Projects
         {
             // The default working directory is created at start-up, so it exists even before any
             // project does.
-            WorkingDirectory = GetDefaultWorkingDirectory;
+            WorkingDirectory = DefaultWorkingDirectory;
             Directory.CreateDirectory(WorkingDirectory);
             ProjectFilesExtension = ".3dm";
         }
@@ -126,10 +126,10 @@ namespace Jaldalix._3DMaker.Models.Projects
 
         public string GetRandomId()
         {
-            var randomNumber = new Random();
+            var random = new Random();
             const string idMask = "photo{0}";
             // Next(9999) gives 0 to 9998 with no padding, so ids run from "photo0" to "photo9998".
-            var randomId = randomNumber.Next(9999);
+            var randomId = random.Next(9999);
             var id = string.Format(CultureInfo.InvariantCulture, idMask, randomId);
             return id;
         }
@@ -142,7 +142,7 @@ namespace Jaldalix._3DMaker.Models.Projects
             Project.ProjectDirectory = Path.Combine(workingDirectory, projectName);
         }
 
-        private string GetDefaultWorkingDirectory
+        private string DefaultWorkingDirectory
         {
             get
             {
@@ -153,8 +153,7 @@ namespace Jaldalix._3DMaker.Models.Projects
 
         private string GetProjectDirectory(string projectName)
         {
-            var workingDirectory = WorkingDirectory;
-            return Path.Combine(workingDirectory, projectName);
+            return Path.Combine(WorkingDirectory, projectName);
         }
 
         private string GetProjectFile()

@@ -30,9 +30,9 @@ namespace Jaldalix._3DMaker.Models.PhotoProcessing.Commands
             var encoder = GetEncoder(_format, _qualityLevel);
             // Numbers are padded to three digits: photo 7 becomes "007.jpg", and 1234 stays
             // "1234.jpg".
-            var file = string.Format("{0}.{1}", photo.Number.ToString("000"), GetExtension(_format));
-            var filename = Path.Combine(_directory, file);
-            SaveToFile(filename, photo, encoder);
+            var fileName = string.Format("{0}.{1}", photo.Number.ToString("000"), GetExtension(_format));
+            var file = Path.Combine(_directory, fileName);
+            SaveToFile(file, photo, encoder);
         }
 
         public void Undo()
